@@ -1,0 +1,8 @@
+namespace SimpleDirectoryAnalyzer
+{
+    class FileSizes
+    {
+        public float KBSize;
+        public float MBSize;
+    }
+}

@@ -1,0 +1,9 @@
+namespace SimpleDirectoryAnalyzer
+{
+    enum SizeUnit
+    {
+        Bytes,
+        KB,
+        MB
+    }
+}
