@@ -71,7 +71,7 @@ namespace SimpleDirectoryAnalyzer
             if (lf.dateFilter && !lf.sizeFilter)
             {
                 where = from file in files 
-                        where file.LastWriteTime < lf.endDate && file.LastWriteTime > file.LastWriteTime 
+                        where file.LastWriteTime < lf.endDate && file.LastWriteTime > lf.startDate 
                         select file;
             }
             else if (lf.sizeFilter && !lf.dateFilter)
@@ -87,7 +87,7 @@ namespace SimpleDirectoryAnalyzer
                         where ((decimal)file.Length < lf.endSize && 
                         (decimal)file.Length > lf.startSize && 
                         file.LastWriteTime < lf.endDate && 
-                        file.LastWriteTime > file.LastWriteTime) 
+                        file.LastWriteTime > lf.startDate) 
                         select file;
             }
             else
@@ -130,7 +130,7 @@ namespace SimpleDirectoryAnalyzer
             if (lf.dateFilter && !lf.sizeFilter)
             {
                 where = from file in files
-                        where file.LastWriteTime < lf.endDate && file.LastWriteTime > file.LastWriteTime
+                        where file.LastWriteTime < lf.endDate && file.LastWriteTime > lf.startDate
                         select file;
             }
             else if (lf.sizeFilter && !lf.dateFilter)
@@ -146,7 +146,7 @@ namespace SimpleDirectoryAnalyzer
                         where ((decimal)file.Length < lf.endSize &&
                         (decimal)file.Length > lf.startSize &&
                         file.LastWriteTime < lf.endDate &&
-                        file.LastWriteTime > file.LastWriteTime)
+                        file.LastWriteTime > lf.startDate)
                         select file;
             }
             else

@@ -40,6 +40,18 @@ namespace SimpleDirectoryAnalyzer.Tests
             return lv.Items.Cast<ListViewItem>().Select(i => string.Join("|", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text)));
         }
 
+        // Filters the loaded files through RefreshList and through ListFiles, which must agree, and gives the names listed.
+        string[] FilteredNames(ListFilter lf)
+        {
+            var refreshed = new ListView();
+            CManager.RefreshList(refreshed, lf);
+            var listed = new ListView();
+            CManager.ListFiles(listed, root, false, lf);
+            var names = refreshed.Items.Cast<ListViewItem>().Select(i => i.Text).OrderBy(n => n).ToArray();
+            Assert.Equal(names, listed.Items.Cast<ListViewItem>().Select(i => i.Text).OrderBy(n => n));
+            return names;
+        }
+
         static void AssertRowsInAnyOrder(ListView lv, params string[] expected)
         {
             Assert.Equal(expected.OrderBy(r => r), Rows(lv).OrderBy(r => r));
@@ -103,15 +115,26 @@ namespace SimpleDirectoryAnalyzer.Tests
             Write("small.txt", 100);
             Write("mid.txt", 2000);
             Write("big.txt", 5000);
-            var lv = Analyze(false);
+            Analyze(false);
             var lf = new ListFilter { sizeFilter = true, startSize = 100, endSize = 5000 };
-            CManager.RefreshList(lv, lf);
-            Assert.Equal(new[] { "mid.txt" }, Rows(lv).Select(r => r.Split('|')[0]));
+            Assert.Equal(new[] { "mid.txt" }, FilteredNames(lf));
             Assert.Same(lf, CManager.ListFilterCurrent);
-            CManager.ListFiles(lv, root, false, lf);
-            Assert.Equal(new[] { "mid.txt" }, Rows(lv).Select(r => r.Split('|')[0]));
-            CManager.RefreshList(lv, new ListFilter());
-            Assert.Equal(3, lv.Items.Count);
+            Assert.Equal(3, FilteredNames(new ListFilter()).Length);
+        }
+
+        [Fact]
+        public void DateFilterAloneAndWithASizeRangeKeepsFilesInsideTheRange()
+        {
+            File.SetLastWriteTime(Write("before.txt", 10), new DateTime(2020, 1, 1));
+            File.SetLastWriteTime(Write("inside.txt", 10), new DateTime(2021, 6, 1));
+            File.SetLastWriteTime(Write("inside.bin", 5000), new DateTime(2021, 6, 1));
+            File.SetLastWriteTime(Write("after.txt", 10), new DateTime(2023, 1, 1));
+            Analyze(false);
+            var lf = new ListFilter { dateFilter = true, startDate = new DateTime(2021, 1, 1), endDate = new DateTime(2022, 1, 1) };
+            Assert.Equal(new[] { "inside.bin", "inside.txt" }, FilteredNames(lf));
+            lf.sizeFilter = true;
+            lf.endSize = 1024;
+            Assert.Equal(new[] { "inside.txt" }, FilteredNames(lf));
         }
 
         [Fact]
