@@ -308,7 +308,7 @@ namespace SimpleDirectoryAnalyzer
             LW.SuspendLayout();
             LW.Visible = false;
             LW.Items.Clear();
-            var df = from file in files where ((int)file.Attributes & 2) > 0 select file;
+            var df = from file in files where (file.Attributes & FileAttributes.Hidden) > 0 select file;
             var lviList = new List<ListViewItem>();
             foreach (var f in df)
             {
