@@ -35,7 +35,7 @@ namespace SimpleDirectoryAnalyzer
                 lvi.Text = f.Name;
                 lvi.SubItems.Add(f.DirectoryName);
                 lvi.SubItems.Add(f.Extension);
-                float x = (float)f.Length;
+                float x = f.Length;
                 x = GetSize(x, SizeUnit.Bytes, SizeUnitInUse);
                 var item = new ListViewItem.ListViewSubItem();
                 item.Text = x.ToString("#0.000");
@@ -77,15 +77,15 @@ namespace SimpleDirectoryAnalyzer
             else if (lf.sizeFilter && !lf.dateFilter)
             {
                 where = from file in files 
-                        where ((decimal)file.Length < lf.endSize && 
-                        (decimal)file.Length > lf.startSize) 
+                        where (file.Length < lf.endSize && 
+                        file.Length > lf.startSize) 
                         select file;
             }
             else if (lf.sizeFilter && lf.dateFilter)
             {
                 where = from file in files 
-                        where ((decimal)file.Length < lf.endSize && 
-                        (decimal)file.Length > lf.startSize && 
+                        where (file.Length < lf.endSize && 
+                        file.Length > lf.startSize && 
                         file.LastWriteTime < lf.endDate && 
                         file.LastWriteTime > lf.startDate) 
                         select file;
@@ -102,7 +102,7 @@ namespace SimpleDirectoryAnalyzer
                 lvi.SubItems.Add(f.DirectoryName);
                 lvi.SubItems.Add(f.Extension);
 
-                float x = (float)f.Length;
+                float x = f.Length;
                 x = GetSize(x, SizeUnit.Bytes, SizeUnitInUse);
                 var item = new ListViewItem.ListViewSubItem();
                 item.Text = x.ToString("#0.000");
@@ -136,15 +136,15 @@ namespace SimpleDirectoryAnalyzer
             else if (lf.sizeFilter && !lf.dateFilter)
             {
                 where = from file in files
-                        where ((decimal)file.Length < lf.endSize &&
-                        (decimal)file.Length > lf.startSize)
+                        where (file.Length < lf.endSize &&
+                        file.Length > lf.startSize)
                         select file;
             }
             else if (lf.sizeFilter && lf.dateFilter)
             {
                 where = from file in files
-                        where ((decimal)file.Length < lf.endSize &&
-                        (decimal)file.Length > lf.startSize &&
+                        where (file.Length < lf.endSize &&
+                        file.Length > lf.startSize &&
                         file.LastWriteTime < lf.endDate &&
                         file.LastWriteTime > lf.startDate)
                         select file;
@@ -161,7 +161,7 @@ namespace SimpleDirectoryAnalyzer
                 lvi.Text = f.Name;
                 lvi.SubItems.Add(f.DirectoryName);
                 lvi.SubItems.Add(f.Extension);
-                float x = (float)f.Length;
+                float x = f.Length;
                 x = GetSize(x, SizeUnit.Bytes, SizeUnitInUse);
                 var item = new ListViewItem.ListViewSubItem();
                 item.Text = x.ToString("#0.000");
@@ -284,7 +284,7 @@ namespace SimpleDirectoryAnalyzer
                 var cnt = g.Count;
                 lvi.SubItems.Add(cnt.ToString());
                 var prc = new decimal();
-                prc = ((decimal)cnt / (decimal)totalFiles);
+                prc = ((decimal)cnt / totalFiles);
                 prc = prc * 100;
                 lvi.SubItems.Add(prc.ToString("0.00"));
                 lviList.Add(lvi);
@@ -315,7 +315,7 @@ namespace SimpleDirectoryAnalyzer
                 var lvi = new ListViewItem();
                 lvi.Text = f.Name;
                 lvi.SubItems.Add(f.Directory.FullName);
-                float x = (float)f.Length;
+                float x = f.Length;
                 x = GetSize(x, SizeUnit.Bytes, SizeUnitInUse);
                 var item = new ListViewItem.ListViewSubItem();
                 item.Text = x.ToString("#0.000");
@@ -350,7 +350,7 @@ namespace SimpleDirectoryAnalyzer
                 {
                     var lvi = new ListViewItem(d.FileName);
                     lvi.SubItems.Add(f.Directory.FullName);
-                    float x = (float)f.Length;
+                    float x = f.Length;
                     x = GetSize(x, SizeUnit.Bytes, SizeUnitInUse);
                     var item = new ListViewItem.ListViewSubItem();
                     item.Text = x.ToString("#0.000");
@@ -404,10 +404,10 @@ namespace SimpleDirectoryAnalyzer
                         size = x;
                         break;
                     case SizeUnit.KB:
-                        size = (float)x / 1024;
+                        size = x / 1024;
                         break;
                     case SizeUnit.MB:
-                        size = (float)x / 1024;
+                        size = x / 1024;
                         size = size / 1024;
                         break;
                 }
