@@ -230,9 +230,8 @@ namespace SimpleDirectoryAnalyzer
                 return;
             }
 
-            var y = d.GetDirectories();
-            if (y.Count() == 0)  { return; }
             var dirs = d.GetDirectories();
+            if (dirs.Count() == 0)  { return; }
             foreach (DirectoryInfo dir in dirs)
             {
                 GetFilesSubDirs(dir.FullName, aList);
@@ -283,8 +282,7 @@ namespace SimpleDirectoryAnalyzer
                 lvi.Text = g.Extension;
                 var cnt = g.Count;
                 lvi.SubItems.Add(cnt.ToString());
-                var prc = new decimal();
-                prc = ((decimal)cnt / totalFiles);
+                var prc = ((decimal)cnt / totalFiles);
                 prc = prc * 100;
                 lvi.SubItems.Add(prc.ToString("0.00"));
                 lviList.Add(lvi);
@@ -342,7 +340,6 @@ namespace SimpleDirectoryAnalyzer
             LW.Items.Clear();
             var dupsEnum = from file in files group file by file.Name into f select new { FileName = f.Key, Files = f, Count = f.Count() };
             var dups = from dupFile in dupsEnum where dupFile.Count > 1 select dupFile;
-            dups.Count().ToString();
             var lviList = new List<ListViewItem>();
             foreach (var d in dups)
             {
