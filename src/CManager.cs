@@ -28,7 +28,7 @@ namespace SimpleDirectoryAnalyzer
             LW.SuspendLayout();
             LW.Visible = false;
             LW.Items.Clear();
-            var s = new List<ListViewItem>();
+            var lviList = new List<ListViewItem>();
             foreach (var f in Biggest)
             {
                 var lvi = new ListViewItem();
@@ -53,11 +53,11 @@ namespace SimpleDirectoryAnalyzer
                 }
                 lvi.SubItems.Add(prc.ToString("0.00"));
                 
-                s.Add(lvi);
+                lviList.Add(lvi);
             }
-            if (s.Count > 0)
+            if (lviList.Count > 0)
             {
-                LW.Items.AddRange(s.ToArray());
+                LW.Items.AddRange(lviList.ToArray());
             }
             LW.Visible = true;
             LW.ResumeLayout();
@@ -306,9 +306,9 @@ namespace SimpleDirectoryAnalyzer
             LW.SuspendLayout();
             LW.Visible = false;
             LW.Items.Clear();
-            var df = from file in files where (file.Attributes & FileAttributes.Hidden) > 0 select file;
+            var hiddenFiles = from file in files where (file.Attributes & FileAttributes.Hidden) > 0 select file;
             var lviList = new List<ListViewItem>();
-            foreach (var f in df)
+            foreach (var f in hiddenFiles)
             {
                 var lvi = new ListViewItem();
                 lvi.Text = f.Name;
